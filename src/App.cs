@@ -1,0 +1,13 @@
+using System.Windows;
+namespace CRAPV3
+{
+    public partial class App : Application
+    {
+        /// <summary>
+        /// The first window comes from StartupUri in App.xaml, not from here.
+        /// </summary>
+        public App()
+        {
+        }
+    }
+}
