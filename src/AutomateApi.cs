@@ -44,8 +44,7 @@ namespace CRAPV3
             }
             else
             {
-                // After a fresh login the probe runs again only on OK, and that probe is what
-                // writes token.txt on this path.
+                // After a fresh login the probe runs again only on OK.
                 this.GetNewToken();
                 if (this.status == HttpStatusCode.OK) this.TryCurrentToken();
             }
@@ -87,9 +86,8 @@ namespace CRAPV3
                 // AccessToken from an earlier call.
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    // This branch never sets statusCode, so it stays 0 unless the JSON itself
-                    // carries one.
                     this.AuthenticationInfo = JsonConvert.DeserializeObject<AutomateAPI.AuthReponse>(response.Content);
+                    this.AuthenticationInfo.statusCode = response.StatusCode;
                 }
                 else
                 {
@@ -209,8 +207,7 @@ namespace CRAPV3
             bodyObject.Password = this.password;
             bodyObject.TwoFactorPasscode = this.twoFactor;
             AutomateAPI.AuthReponse authReponse = this.Login(this.serverURI, bodyObject);
-            // 0 is accepted because a successful Login leaves statusCode at its default value.
-            if (authReponse.statusCode == HttpStatusCode.OK || (int)authReponse.statusCode == 0)
+            if (authReponse.statusCode == HttpStatusCode.OK)
                 File.WriteAllText("token.txt", authReponse.AccessToken);
             this.status = authReponse.statusCode;
             // The token is replaced even when login failed.

@@ -54,10 +54,13 @@ namespace CRAPV3
         {
             StartWaitCursor();
             var matchedPrinters = new List<printerNames>();
-            // Both IDs must be integer text. Otherwise int.Parse throws before either comparison
-            // starts.
-            var SetIP = int.Parse(OriginalComputer.Text);
-            var SetIP2 = int.Parse(NewComputer.Text);
+            // Both IDs must be integer text, or neither comparison starts.
+            if (!int.TryParse(OriginalComputer.Text, out var SetIP) || !int.TryParse(NewComputer.Text, out var SetIP2))
+            {
+                StopWaitCursor();
+                MessageBox.Show("Computer IDs must be numbers.");
+                return;
+            }
 
             // Software is compared before printers. Each method catches its own exceptions, so a
             // software failure still lets the printer grid fill.

@@ -96,7 +96,8 @@ namespace CRAPV3
             try
             {
                 var client = new RestSharp.RestClient("https://www.utilities.example/CRAP/version.txt");
-                client.Timeout = -1;
+                // A version server that never answers must not keep the login window from opening.
+                client.Timeout = 5000;
                 var request = new RestSharp.RestRequest(RestSharp.Method.GET);
                 RestSharp.IRestResponse response = client.Execute(request);
                 Console.WriteLine(response.Content);
@@ -156,9 +157,8 @@ namespace CRAPV3
 
             api = new AutomateAPI(serverURI, userName, password, twoFactor, token);
              
-            // A status of 0 counts as success here, as OK does. Either way, TryAuth runs whether
-            // or not a token came back.
-            if (api.status == HttpStatusCode.OK || (int)api.status == 0)
+            // On OK, TryAuth runs whether or not a token came back.
+            if (api.status == HttpStatusCode.OK)
             {
                 if (api.token != null)
                 {
@@ -166,7 +166,7 @@ namespace CRAPV3
                     return;
                 }
             }
-            if (api.status == HttpStatusCode.OK || (int)api.status == 0)
+            if (api.status == HttpStatusCode.OK)
             {
                 if (api.token == null)
                 {
@@ -174,7 +174,7 @@ namespace CRAPV3
                     return;
                 } 
             }
-            // This is reached only when the status is neither OK nor 0.
+            // This is reached only when the status is not OK.
             if (api.status == HttpStatusCode.Locked)
             {
                 SetMessage("Account locked.");
