@@ -55,7 +55,7 @@ namespace CRAPV3
             StartWaitCursor();
             var matchedPrinters = new List<printerNames>();
             // Both IDs must be integer text, or neither comparison starts.
-            if (!int.TryParse(OriginalComputer.Text, out var SetIP) || !int.TryParse(NewComputer.Text, out var SetIP2))
+            if (!int.TryParse(OriginalComputer.Text, out var originalComputerID) || !int.TryParse(NewComputer.Text, out var newComputerId))
             {
                 StopWaitCursor();
                 MessageBox.Show("Computer IDs must be numbers.");
@@ -64,9 +64,9 @@ namespace CRAPV3
 
             // Software is compared before printers. Each method catches its own exceptions, so a
             // software failure still lets the printer grid fill.
-            CompareSoftware(SetIP, SetIP2);
+            CompareSoftware(originalComputerID, newComputerId);
 
-            ComparePrinters(matchedPrinters, SetIP, SetIP2);
+            ComparePrinters(matchedPrinters, originalComputerID, newComputerId);
             StopWaitCursor();
         }
         private static void StopWaitCursor()
@@ -111,17 +111,17 @@ namespace CRAPV3
                 // new {B, C} gives rows (A, ""), ("", C), (B, B).
                 var matchingBothPrinters = newPrinterList.Where(p => oldPrinterList.Any(x => x.Name == p.Name));
 
-                foreach (var ppnme in notMatchingInPrinterOld)
+                foreach (var printer in notMatchingInPrinterOld)
                 {
-                    matchingPrinterItems.Add(new PrinterMatchList() { OriginalPrinter = ppnme.Name, NewPrinter = "" });
+                    matchingPrinterItems.Add(new PrinterMatchList() { OriginalPrinter = printer.Name, NewPrinter = "" });
                 }
-                foreach (var ppneew in notMatchingInPrinterNew)
+                foreach (var printer in notMatchingInPrinterNew)
                 {
-                    matchingPrinterItems.Add(new PrinterMatchList() { OriginalPrinter = "", NewPrinter = ppneew.Name });
+                    matchingPrinterItems.Add(new PrinterMatchList() { OriginalPrinter = "", NewPrinter = printer.Name });
                 }
-                foreach (var ppnmm in matchingBothPrinters)
+                foreach (var printer in matchingBothPrinters)
                 {
-                    matchingPrinterItems.Add(new PrinterMatchList { OriginalPrinter = ppnmm.Name, NewPrinter = ppnmm.Name });
+                    matchingPrinterItems.Add(new PrinterMatchList { OriginalPrinter = printer.Name, NewPrinter = printer.Name });
                 }
 
                 PrinterList.ItemsSource = matchingPrinterItems;
@@ -362,12 +362,12 @@ namespace CRAPV3
         /// This is a double "lambda" style call of the IP Address array to only return the IPV4 item.
         /// I HATE LAMBDAS!
         /// </summary>
-        /// <param name="url"></param>
+        /// <param name="hostEntry"></param>
         /// <returns></returns>
-        private static IPAddress GetIPV4Only(IPHostEntry url)
+        private static IPAddress GetIPV4Only(IPHostEntry hostEntry)
         {
             // Returns null when the host has no IPv4 address.
-            return url.AddressList.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
+            return hostEntry.AddressList.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
         }
         /// <summary>
         /// This method does some neat stuff with Linq.
