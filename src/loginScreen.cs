@@ -46,11 +46,11 @@ namespace CRAPV3
             // The local version is stored as text and read back as a number, so the title shows
             // "Login V 3.011".
             Application.Current.Properties["version"] = "11";
-            int autmateVersion = Convert.ToInt32(Application.Current.Properties["version"]);
-            version.Title = "Login V 3.0" + autmateVersion;
+            int localVersion = Convert.ToInt32(Application.Current.Properties["version"]);
+            version.Title = "Login V 3.0" + localVersion;
             // If the lookup fails, this is 0, so the upgrade link stays hidden.
             int currentVersion = GetCurrentVersion();
-            if (autmateVersion < currentVersion)
+            if (localVersion < currentVersion)
             {
                 upgradeButton.Visibility = Visibility.Visible;
             }
@@ -230,22 +230,22 @@ namespace CRAPV3
         }
 
 
-        string readFile(string siteFile)
+        string readFile(string fileName)
         {
             string output = "";
-            if (File.Exists(siteFile))
+            if (File.Exists(fileName))
             {
-                output = File.ReadAllText(siteFile);
+                output = File.ReadAllText(fileName);
             }
             return output;
         }
 
 
-        private void SetMessage(string v)
+        private void SetMessage(string message)
         {
             // This sets the field directly but raises the same notification as the property
             // setter.
-            messageText = v;
+            messageText = message;
             SetPropertyChanged("MessageText");
         }
 
