@@ -138,7 +138,7 @@ namespace CRAPV3
             {
                 // Only one page of at most 500 entries is requested. clientID fills the computer
                 // id segment of the path.
-                RestClient restClient = new RestClient(string.Format("{0}/cwa/api/v1/computers/{1}/software?PageSize=500", (object)this.serverURI, (object)clientID));
+                RestClient restClient = new RestClient(string.Format("{0}/cwa/api/v1/computers/{1}/software?PageSize=500", this.serverURI, clientID));
                 restClient.Timeout = -1;
                 RestSharp.RestRequest restRequest = new RestSharp.RestRequest(RestSharp.Method.GET);
                 restRequest.AddHeader("Authorization", "Bearer " + this.token);
@@ -162,7 +162,7 @@ namespace CRAPV3
             List<AutomateAPI.Printers> printersList = new List<AutomateAPI.Printers>();
             try
             {
-                RestClient restClient = new RestClient(string.Format("{0}/cwa/api/v1/computers/{1}/printers", (object)this.serverURI, (object)clientID));
+                RestClient restClient = new RestClient(string.Format("{0}/cwa/api/v1/computers/{1}/printers", this.serverURI, clientID));
                 restClient.Timeout = -1;
                 RestSharp.RestRequest restRequest = new RestSharp.RestRequest(RestSharp.Method.GET);
                 restRequest.AddHeader("Authorization", "Bearer " + this.token);
@@ -265,8 +265,7 @@ namespace CRAPV3
 
             public List<AutomateAPI.Crap> deserlizeListCrap(Crap c)
             {
-                List<AutomateAPI.Crap> crapList = new List<AutomateAPI.Crap>();
-                return crapList;
+                return new List<AutomateAPI.Crap>();
             }
         }
 
@@ -318,8 +317,7 @@ namespace CRAPV3
             /// </summary>
             public Software(ref AutomateAPI api, string Endpoint)
             {
-                AutomateAPI.Crap crap = api.doApiCall(Endpoint);
-                response = crap.response;
+                response = api.doApiCall(Endpoint).response;
             }
 
             /// <summary>
